@@ -8,7 +8,7 @@ using UnityEngine;
 
 World.Start();
 var troll = World.Spawn(int.Parse(args[0]));
-var sack = troll.gameObject.GetComponentInChildren<Swing>().transform;
+var sack = Sacks.Spot(troll).transform;
 foreach (var hit in args.Skip(1))
 {
     var numbers = hit.Split('@', ',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();

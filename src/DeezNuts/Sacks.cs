@@ -26,7 +26,7 @@ namespace Belvodex.DeezNuts
         {
             if (scene == null) return;
             // A scene that wakes again holds the same prefabs, which already carry their sack.
-            foreach (var creature in Trolls(scene).Where(creature => Spot(creature) == null).ToList())
+            foreach (var creature in Trolls(scene).Where(creature => Spot(creature) == null))
             {
                 var material = creature.gameObject.GetComponentInChildren<MeshRenderer>()?.sharedMaterial;
                 var sack = new GameObject(Name);
