@@ -63,7 +63,7 @@ namespace Belvodex.Hot
             // Callers pass '/' separators on every platform.
             var dir = Path.Combine(folder, under.Replace('/', Path.DirectorySeparatorChar));
             return Directory.Exists(dir)
-                ? (IEnumerable<string>) Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
+                ? Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
                     .Select(path => path.Substring(folder.Length + 1)
                         .Replace(Path.DirectorySeparatorChar, '/'))
                     .OrderBy(path => path)
