@@ -127,7 +127,7 @@ namespace Belvodex.DeezNuts
             Applied = false;
             var spot = __instance.GetWeakSpot(hit.m_weakSpot);
             // The weak spot is recognised only by the name "DeezNuts".
-            if (spot != null && spot.name == "DeezNuts") Current = __instance;
+            if (spot != null && spot.name == Sacks.Name) Current = __instance;
         }
 
         private static void Postfix(Character __instance, HitData hit)
